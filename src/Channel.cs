@@ -286,7 +286,7 @@ namespace Chatter
 								{
 									main.Connection.Message(Target[0].Trim(), ShowAndFilterMessage("Message", Target[0], Target[1]));
 									main.InvokePluginMessage(main.Nickname, Target[0].Trim(),
-										Target[1].Trim(), Plugins.MessageType.Normal,
+										Target[1].Trim(), Plugins.MessageType.Message,
 										Plugins.MessageFlags.Echoed);
 								}
 								return;
@@ -305,7 +305,7 @@ namespace Chatter
 				// a status window it is dropped.
 				main.Connection.Message(channel, ShowAndFilterMessage("", null, Message));
 				main.InvokePluginMessage(main.Nickname, channel,
-					Message, Plugins.MessageType.Normal,
+					Message, Plugins.MessageType.Message,
 					Plugins.MessageFlags.Echoed);
 			}
 		}
@@ -335,7 +335,10 @@ namespace Chatter
 
 		public void UserRemove(string Name)
 		{
+			// The list holds names with their mode prefix, as the server sent them.
 			userList.Items.Remove(Name);
+			userList.Items.Remove("@" + Name);
+			userList.Items.Remove("+" + Name);
 		}
 
 		// Add a new chat entry

@@ -857,6 +857,59 @@ namespace Chatter
 			return modeString;
 		}
 
+		private void Chatter_OnMode(object o, ModeEventArgs e)
+		{
+			IrcString sender = ((e.Sender == null) ? IrcString.Empty : e.Sender.Nickname);
+			string message = Translator.Default["{0} sets mode {1}", sender, GetOriginalModeString(e)];
+			// A mode on a nickname is shown in the status window.
+			if (!e.Recipient.StartsWith("#"))
+			{
+				ChannelMessage(Color.DarkGreen, StatusWindowName, message, true);
+				return;
+			}
+			ChannelMessage(Color.DarkGreen, e.Recipient, message, false);
+			ChannelArray entry = FindChannelWindow((string)e.Recipient);
+			if (entry == null)
+			{
+				return;
+			}
+			// Each letter that takes a parameter takes the next one in turn; l takes one only
+			// when set. Only o and v change the user list's prefixes.
+			IrcString[] parameters = e.GetParameterList();
+			int next = 0;
+			bool set = true;
+			foreach (char mode in (string)e.Command)
+			{
+				if (mode == '+' || mode == '-')
+				{
+					set = (mode == '+');
+				}
+				else if ("ovbeIk".IndexOf(mode) >= 0 || (mode == 'l' && set))
+				{
+					if (next >= parameters.Length)
+					{
+						break;
+					}
+					string nick = (string)parameters[next++];
+					if (mode == 'o')
+					{
+						if (set)
+						{
+							entry.Form.NameChangeRawNew(nick, "@" + nick);
+						}
+						else
+						{
+							entry.Form.NameChangeRawBoth("@" + nick, nick);
+						}
+					}
+					else if (mode == 'v')
+					{
+						entry.Form.NameChangeRawBoth(set ? nick : "+" + nick, set ? "+" + nick : nick);
+					}
+				}
+			}
+		}
+
 		private void InvokePluginMessage(ChatMessageEventArgs message, MessageType messageType, MessageFlags messageFlags)
 		{
 			IrcString sender = (message.Sender == null) ? IrcString.Empty : message.Sender.Nickname;

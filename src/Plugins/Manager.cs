@@ -56,7 +56,7 @@ namespace Chatter.Plugins
 					}
 				}
 				else
-					Console.WriteLine("'{0}' does not implement IPlugin!", plugin.GetType());
+					Console.WriteLine("'{0}' does not implement IPlugin!", plugin.Info.Type);
 			}
 		}
 
