@@ -108,8 +108,8 @@ namespace Chatter.Tests
 		private readonly ManualResetEvent ended = new ManualResetEvent(false);
 
 		/// <summary>
-		/// All sessions share one UI thread, one after another, as Mono's WinForms binds its
-		/// synchronization context to the first thread that uses it.
+		/// Sessions run one after another on one UI thread: under Mono, forms on a second UI
+		/// thread were not given the events that the connection posted.
 		/// </summary>
 		private static readonly BlockingCollection<Action> uiWork = StartUiThread();
 
@@ -245,7 +245,7 @@ namespace Chatter.Tests
 		}
 
 		/// <summary>
-		/// Answers the next modal dialog that the program opens (an InputDialog or a message box) with its accept button.
+		/// Answers the next modal dialog that the program opens with its accept button, or closes it; gives the texts that it showed.
 		/// </summary>
 		public string Answer(string text)
 		{
@@ -259,7 +259,14 @@ namespace Chatter.Tests
 				{
 					box.Text = text;
 				}
-				dialog.AcceptButton.PerformClick();
+				if (dialog.AcceptButton != null)
+				{
+					dialog.AcceptButton.PerformClick();
+				}
+				else
+				{
+					dialog.Close();
+				}
 				return shown;
 			});
 			WaitFor(() => !dialog.Visible, "the dialog to close");

@@ -59,6 +59,16 @@ namespace Chatter.Tests
 		}
 
 		[Fact]
+		public void AboutShowsTheProgramsVersion()
+		{
+			using (Session session = new Session())
+			{
+				session.Post(() => Private.Call(session.Main, "mnuHelpAbout_Click", null, System.EventArgs.Empty));
+				Assert.Contains("Version 1.0.0.0", session.Answer(null));
+			}
+		}
+
+		[Fact]
 		public void AnUntrustedCertificateIsUsedOnceTheUserAcceptsIt()
 		{
 			Settings.Instance.Servers.Listing[0].SSL = true;
