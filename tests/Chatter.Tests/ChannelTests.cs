@@ -16,20 +16,6 @@ namespace Chatter.Tests
 			server.UseServer();
 		}
 
-		/// <summary>
-		/// The peer opens the channel first, so it is the channel's operator.
-		/// </summary>
-		private static Channel Join(Session session, Peer op, string channel)
-		{
-			op.Send("JOIN " + channel);
-			op.Expect(" 366 ");
-			session.Type(session.Status, "/join " + channel);
-			op.Expect(" JOIN ");
-			Channel window = session.Window(channel);
-			session.WaitFor(() => Private.Field<ListBox>(window, "userList").Items.Count == 2, "the user list of " + channel);
-			return window;
-		}
-
 		private static void Menu(Session session, string handler)
 		{
 			session.Post(() => Private.Call(session.Main, handler, null, EventArgs.Empty));
@@ -42,7 +28,7 @@ namespace Chatter.Tests
 			using (Peer bob = new Peer(server.Port, "bob1"))
 			{
 				session.LogIn("cara");
-				Channel window = Join(session, bob, "#join");
+				Channel window = session.Join(bob, "#join");
 				Assert.Equal(new string[] { "@bob1", "cara" }, session.Users(window));
 
 				session.Do(() => window.Activate());
@@ -66,7 +52,7 @@ namespace Chatter.Tests
 			using (Peer eve = new Peer(server.Port, "eve1"))
 			{
 				session.LogIn("dan");
-				Channel window = Join(session, eve, "#talk");
+				Channel window = session.Join(eve, "#talk");
 
 				session.Type(window, "hello all");
 				eve.Expect("PRIVMSG #talk :hello all");
@@ -99,7 +85,7 @@ namespace Chatter.Tests
 			using (Peer hal = new Peer(server.Port, "hal1"))
 			{
 				session.LogIn("gus");
-				Channel window = Join(session, fay, "#events");
+				Channel window = session.Join(fay, "#events");
 
 				hal.Send("JOIN #events");
 				session.WaitForText(window, "hal1 joined #events");
@@ -170,7 +156,7 @@ namespace Chatter.Tests
 			using (Peer lee = new Peer(server.Port, "lee1"))
 			{
 				session.LogIn("mia");
-				Channel window = Join(session, lee, "#nick");
+				Channel window = session.Join(lee, "#nick");
 				Menu(session, "mnuCommandsNickname_Click");
 				session.Answer("mia2");
 				session.WaitForText(window, "name change mia to mia2");
@@ -186,7 +172,7 @@ namespace Chatter.Tests
 			using (Peer ola = new Peer(server.Port, "ola1"))
 			{
 				session.LogIn("ned");
-				Channel window = Join(session, ola, "#ping");
+				Channel window = session.Join(ola, "#ping");
 				session.Do(() =>
 				{
 					Private.Field<ListBox>(window, "userList").SelectedItem = "@ola1";

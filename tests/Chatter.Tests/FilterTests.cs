@@ -22,10 +22,7 @@ namespace Chatter.Tests
 			using (Peer pam = new Peer(server.Port, "pam1"))
 			{
 				session.LogIn("quin");
-				pam.Send("JOIN #filter");
-				pam.Expect(" 366 ");
-				session.Type(session.Status, "/join #filter");
-				Channel window = session.Window("#filter");
+				Channel window = session.Join(pam, "#filter");
 				session.Do(() => Private.Call(session.Main, "mnuCommandsFiltersEliz_Click", null, EventArgs.Empty));
 				try
 				{

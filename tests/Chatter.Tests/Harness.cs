@@ -245,6 +245,20 @@ namespace Chatter.Tests
 		}
 
 		/// <summary>
+		/// The peer opens the channel first, so it is the channel's operator.
+		/// </summary>
+		public Channel Join(Peer op, string channel)
+		{
+			op.Send("JOIN " + channel);
+			op.Expect(" 366 ");
+			Type(Status, "/join " + channel);
+			op.Expect(" JOIN ");
+			Channel window = Window(channel);
+			WaitFor(() => Private.Field<ListBox>(window, "userList").Items.Count == 2, "the user list of " + channel);
+			return window;
+		}
+
+		/// <summary>
 		/// Answers the next modal dialog that the program opens with its accept button, or closes it; gives the texts that it showed.
 		/// </summary>
 		public string Answer(string text)
