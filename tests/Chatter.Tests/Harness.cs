@@ -132,14 +132,25 @@ namespace Chatter.Tests
 		public Session()
 		{
 			ManualResetEvent shown = new ManualResetEvent(false);
+			Exception failure = null;
 			uiWork.Add(() =>
 			{
-				Main = new ChatterMDI();
-				Main.Shown += delegate { shown.Set(); };
-				Application.Run(Main);
+				try
+				{
+					Main = new ChatterMDI();
+					Main.Shown += delegate { shown.Set(); };
+					Application.Run(Main);
+				}
+				catch (Exception e)
+				{
+					// For instance, the X display could not be opened: say so at once.
+					failure = e;
+					shown.Set();
+				}
 				ended.Set();
 			});
 			Assert.True(shown.WaitOne(30000), "the main window did not open");
+			Assert.Null(failure);
 		}
 
 		public T Get<T>(Func<T> function)
