@@ -16,11 +16,6 @@ namespace Chatter.Tests
 			server.UseServer();
 		}
 
-		private static void Menu(Session session, string handler)
-		{
-			session.Post(() => Private.Call(session.Main, handler, null, EventArgs.Empty));
-		}
-
 		[Fact]
 		public void JoinOpensTheChannelWithItsUsersLeaveClosesItAndLogOutQuits()
 		{
@@ -32,16 +27,16 @@ namespace Chatter.Tests
 				Assert.Equal(new string[] { "@bob1", "cara" }, session.Users(window));
 
 				session.Do(() => window.Activate());
-				Menu(session, "mnuCommandsLeave_Click");
+				session.Click("mnuCommandsLeave_Click");
 				bob.Expect(" PART #join");
 				session.WaitFor(() => window.IsDisposed, "the channel window to close");
 
 				session.Type(session.Status, "/join #join");
 				window = session.Window("#join");
-				Menu(session, "mnuFileLogin_Click");
+				session.Click("mnuFileLogin_Click");
 				bob.Expect(" QUIT ");
 				session.WaitFor(() => !session.Main.MdiChildren.OfType<Channel>().Any(), "the windows to close");
-				Assert.Equal("&Log in", session.Get(() => Private.Field<MenuItem>(session.Main, "mnuFileLogin").Text));
+				Assert.Equal("&Log in", session.MenuText("mnuFileLogin"));
 			}
 		}
 
@@ -157,7 +152,7 @@ namespace Chatter.Tests
 			{
 				session.LogIn("mia");
 				Channel window = session.Join(lee, "#nick");
-				Menu(session, "mnuCommandsNickname_Click");
+				session.Click("mnuCommandsNickname_Click");
 				session.Answer("mia2");
 				session.WaitForText(window, "name change mia to mia2");
 				Assert.Equal(new string[] { "@lee1", "mia2" }, session.Users(window));

@@ -171,6 +171,19 @@ namespace Chatter.Tests
 			Main.BeginInvoke(action);
 		}
 
+		/// <summary>
+		/// Clicks a menu item of the main window through its handler; returns at once, for dialogs.
+		/// </summary>
+		public void Click(string handler)
+		{
+			Post(() => Private.Call(Main, handler, null, EventArgs.Empty));
+		}
+
+		public string MenuText(string item)
+		{
+			return Get(() => Private.Field<MenuItem>(Main, item).Text);
+		}
+
 		public void WaitFor(Func<bool> condition, string what)
 		{
 			Wait.Until(() => Get(condition), what);

@@ -15,11 +15,6 @@ namespace Chatter.Tests
 			server.UseServer();
 		}
 
-		private static string LoginMenu(Session session)
-		{
-			return session.Get(() => Private.Field<MenuItem>(session.Main, "mnuFileLogin").Text);
-		}
-
 		[Fact]
 		public void StartOpensTheLogInWindowWhichLogsInAndIsRememberedForTheNextStart()
 		{
@@ -30,7 +25,7 @@ namespace Chatter.Tests
 				session.LogIn("ann");
 				Assert.Contains("motd: - Welcome to the Chatter test server", session.Text(session.Status));
 				Assert.Null(session.Child<Login>(l => true));
-				Assert.Equal("&Log out", LoginMenu(session));
+				Assert.Equal("&Log out", session.MenuText("mnuFileLogin"));
 			}
 			// Startup saves the settings at exit; the next start reads them back.
 			Settings.Instance.Save();
@@ -54,7 +49,7 @@ namespace Chatter.Tests
 				session.PressConnect("ann");
 				session.Answer(null);
 				Assert.Same(login, session.Child<Login>(l => true));
-				Assert.Equal("&Log in", LoginMenu(session));
+				Assert.Equal("&Log in", session.MenuText("mnuFileLogin"));
 			}
 		}
 
@@ -63,7 +58,7 @@ namespace Chatter.Tests
 		{
 			using (Session session = new Session())
 			{
-				session.Post(() => Private.Call(session.Main, "mnuHelpAbout_Click", null, System.EventArgs.Empty));
+				session.Click("mnuHelpAbout_Click");
 				Assert.Contains("Version 1.0.0.0", session.Answer(null));
 			}
 		}
