@@ -307,7 +307,8 @@ namespace Chatter.Tests
 				}
 				return shown;
 			});
-			WaitFor(() => !dialog.Visible, "the dialog to close");
+			// Modal is cleared only when the dialog's own message loop has ended.
+			WaitFor(() => !dialog.Modal, "the dialog to close");
 			return answered;
 		}
 
