@@ -85,7 +85,7 @@ namespace Chatter
 
 		public string Nickname { get { return trueNickname; } }
 
-		System.Version IChatController.Version { get { return Environment.Version; } }
+		System.Version IChatController.Version { get { return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version; } }
 
 		void IChatController.Message(string recipient, MessageType messageType, string message)
 		{

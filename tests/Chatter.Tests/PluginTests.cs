@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Chatter.Plugins.Server;
 using Xunit;
 
 namespace Chatter.Tests
@@ -27,6 +28,9 @@ namespace Chatter.Tests
 			using (Session session = new Session())
 			{
 				Assert.True(session.Get(() => session.Main.mnuRobots.Enabled));
+				// A plugin's controller reports this program's version.
+				IChatController chat = (IChatController)((IPluginServer)session.Main).GetInterface(typeof(IChatController));
+				Assert.Equal(typeof(ChatterMDI).Assembly.GetName().Version, chat.Version);
 				MenuItem greeter = Greeter(session);
 				Assert.Equal(new string[] { "Options", "-", "&Wave" }, session.Get(() => greeter.MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray()));
 				session.Post(() => greeter.MenuItems[0].PerformClick());
