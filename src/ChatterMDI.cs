@@ -153,7 +153,7 @@ namespace Chatter
 			// launch directory.
 			Directory.SetCurrentDirectory(((ISettings)this).ProgramDirectory);
 			fontList = new FontList();
-			channels = new List<ChannelArray>();
+			channels = new List<ChannelWindow>();
 			UpdateFonts();
 			ResetTrueName();
 		}
@@ -624,24 +624,24 @@ namespace Chatter
 		#endregion
 
 		#region Channel list
-		private class ChannelArray
+		private class ChannelWindow
 		{
 			public string Channel;
 			public Channel Form;
 		}
 
-		private List<ChannelArray> channels;
+		private List<ChannelWindow> channels;
 
-		private ChannelArray FindChannelWindow(string channel)
+		private ChannelWindow FindChannelWindow(string channel)
 		{
 			// Matching is case-insensitive and ignores surrounding spaces, so "#Foo" and " #foo"
 			// refer to the same window.
 			channel = channel.Trim().ToUpper();
-			foreach (ChannelArray array in channels)
+			foreach (ChannelWindow window in channels)
 			{
-				if (array.Channel.Trim().ToUpper() == channel)
+				if (window.Channel.Trim().ToUpper() == channel)
 				{
-					return array;
+					return window;
 				}
 			}
 			return null;
@@ -651,7 +651,7 @@ namespace Chatter
 		{
 			// Joining a channel that already has a window sends nothing; the window is created
 			// later when the server's name list arrives.
-			ChannelArray alreadyInside = FindChannelWindow(channel);
+			ChannelWindow alreadyInside = FindChannelWindow(channel);
 			if (alreadyInside == null)
 			{
 				ircClient.Join(channel);
@@ -661,7 +661,7 @@ namespace Chatter
 
 		internal void LeaveChannel(string channel)
 		{
-			ChannelArray entry = FindChannelWindow(channel);
+			ChannelWindow entry = FindChannelWindow(channel);
 			if (entry != null)
 			{
 				// Only real channels are left on the server; private chat windows are just dropped
@@ -684,7 +684,7 @@ namespace Chatter
 
 		private void ChannelListMessage(IrcString channelName, IrcString[] users, bool doRemove)
 		{
-			ChannelArray entry = FindChannelWindow((string)channelName);
+			ChannelWindow entry = FindChannelWindow((string)channelName);
 			if (doRemove)
 			{
 				if (entry != null)
@@ -712,9 +712,9 @@ namespace Chatter
 			}
 		}
 
-		private ChannelArray CreateChatWindow(string channelName)
+		private ChannelWindow CreateChatWindow(string channelName)
 		{
-			ChannelArray item = new ChannelArray();
+			ChannelWindow item = new ChannelWindow();
 			item.Channel = channelName;
 			item.Form = new Channel(this, channelName);
 			item.Form.MdiParent = this;
@@ -730,7 +730,7 @@ namespace Chatter
 		{
 			// A null channel name routes to the status window, looked up by StatusWindowName like
 			// any other window.
-			ChannelArray entry = FindChannelWindow((channelName == null) ? StatusWindowName : (string)channelName);
+			ChannelWindow entry = FindChannelWindow((channelName == null) ? StatusWindowName : (string)channelName);
 			if (entry == null)
 			{
 				// Notices with no matching window are redirected to the status window with
@@ -811,7 +811,7 @@ namespace Chatter
 		private void Chatter_OnQuit(object sender, QuitEventArgs e)
 		{
 			// A quit has no channel list, so it is reported in every open "#" window.
-			foreach (ChannelArray item in channels)
+			foreach (ChannelWindow item in channels)
 			{
 				string channelName = item.Channel;
 				if (channelName.StartsWith("#"))
@@ -868,7 +868,7 @@ namespace Chatter
 				return;
 			}
 			ChannelMessage(Color.DarkGreen, e.Recipient, message, false);
-			ChannelArray entry = FindChannelWindow((string)e.Recipient);
+			ChannelWindow entry = FindChannelWindow((string)e.Recipient);
 			if (entry == null)
 			{
 				return;
@@ -965,7 +965,7 @@ namespace Chatter
 			{
 				trueNickname = (string)newname;
 			}
-			foreach (ChannelArray channel in channels)
+			foreach (ChannelWindow channel in channels)
 			{
 				if (channel.Form.NameChange((string)sender, (string)newname))
 				{
