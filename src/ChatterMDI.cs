@@ -136,11 +136,11 @@ namespace Chatter
 
 		#endregion
 
-		private event EventHandler<EntryEventArgs> ierEntry;
-		event EventHandler<EntryEventArgs> IChatEvents.Entry { add { ierEntry += value; } remove { ierEntry -= value; } }
+		private event EventHandler<EntryEventArgs> entryEvent;
+		event EventHandler<EntryEventArgs> IChatEvents.Entry { add { entryEvent += value; } remove { entryEvent -= value; } }
 
-		private event EventHandler<MessageEventArgs> ierMessage;
-		event EventHandler<MessageEventArgs> IChatEvents.Message { add { ierMessage += value; } remove { ierMessage -= value; } }
+		private event EventHandler<MessageEventArgs> messageEvent;
+		event EventHandler<MessageEventArgs> IChatEvents.Message { add { messageEvent += value; } remove { messageEvent -= value; } }
 
 		// =================
 
@@ -773,9 +773,9 @@ namespace Chatter
 				ChannelMessage(Color.Green, channel, Translator.Default["{0} joined {1}", e.Identity.Nickname, channel], false);
 				ChannelListMessage(channel, new IrcString[] { e.Identity.Nickname }, false);
 
-				if (ierEntry != null)
+				if (entryEvent != null)
 				{
-					ierEntry(this, new EntryEventArgs(EntryType.Enter, (string)e.Identity.Nickname, (string)channel));
+					entryEvent(this, new EntryEventArgs(EntryType.Enter, (string)e.Identity.Nickname, (string)channel));
 				}
 			}
 		}
@@ -787,9 +787,9 @@ namespace Chatter
 				ChannelMessage(Color.Green, channel, Translator.Default["{0} left {1}", e.Identity.Nickname, channel], false);
 				ChannelListMessage(channel, new IrcString[] { e.Identity.Nickname }, true);
 
-				if (ierEntry != null)
+				if (entryEvent != null)
 				{
-					ierEntry(this, new EntryEventArgs(EntryType.Leave, (string)e.Identity.Nickname, (string)channel));
+					entryEvent(this, new EntryEventArgs(EntryType.Leave, (string)e.Identity.Nickname, (string)channel));
 				}
 			}
 		}
@@ -802,9 +802,9 @@ namespace Chatter
 				false);
 			ChannelListMessage(e.Channel, new IrcString[] { e.Recipient }, true);
 
-			if (ierEntry != null)
+			if (entryEvent != null)
 			{
-				ierEntry(this, new EntryEventArgs(EntryType.Kicked, (string)e.Recipient, (string)e.Channel));
+				entryEvent(this, new EntryEventArgs(EntryType.Kicked, (string)e.Recipient, (string)e.Channel));
 			}
 		}
 
@@ -822,9 +822,9 @@ namespace Chatter
 						false);
 					ChannelListMessage(channelName, new IrcString[] { e.Identity.Nickname }, true);
 
-					if (ierEntry != null)
+					if (entryEvent != null)
 					{
-						ierEntry(this, new EntryEventArgs(EntryType.Quit, (string)e.Identity.Nickname, channelName));
+						entryEvent(this, new EntryEventArgs(EntryType.Quit, (string)e.Identity.Nickname, channelName));
 					}
 				}
 			}
@@ -918,9 +918,9 @@ namespace Chatter
 
 		internal void InvokePluginMessage(string sender, string recipient, string message, MessageType messageType, MessageFlags messageFlags)
 		{
-			if (ierMessage != null)
+			if (messageEvent != null)
 			{
-				ierMessage(this, new MessageEventArgs(sender, recipient, message, messageType, messageFlags));
+				messageEvent(this, new MessageEventArgs(sender, recipient, message, messageType, messageFlags));
 			}
 		}
 
