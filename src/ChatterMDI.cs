@@ -199,7 +199,7 @@ namespace Chatter
 		private System.Windows.Forms.MenuItem mnuCommandsFiltersShort;
 		private System.Windows.Forms.MenuItem mnuCommandsBar2;
 		private System.Windows.Forms.MenuItem mnuCommandsNickname;
-		internal System.Windows.Forms.MenuItem mnuRobots;
+		internal System.Windows.Forms.MenuItem mnuPlugins;
 		private System.Windows.Forms.MenuItem mnuWindow;
 		private System.Windows.Forms.MenuItem mnuWindowTileH;
 		private System.Windows.Forms.MenuItem mnuWindowTileV;
@@ -237,7 +237,7 @@ namespace Chatter
 			this.mnuCommandsFiltersEliz = new System.Windows.Forms.MenuItem();
 			this.mnuCommandsFiltersPropEng = new System.Windows.Forms.MenuItem();
 			this.mnuCommandsFiltersShort = new System.Windows.Forms.MenuItem();
-			this.mnuRobots = new System.Windows.Forms.MenuItem();
+			this.mnuPlugins = new System.Windows.Forms.MenuItem();
 			this.mnuWindow = new System.Windows.Forms.MenuItem();
 			this.mnuWindowCascade = new System.Windows.Forms.MenuItem();
 			this.mnuWindowTileH = new System.Windows.Forms.MenuItem();
@@ -254,7 +254,7 @@ namespace Chatter
 			this.mnuMain.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuFile,
             this.mnuCommands,
-            this.mnuRobots,
+            this.mnuPlugins,
             this.mnuWindow,
             this.mnuHelp});
 			// 
@@ -359,11 +359,11 @@ namespace Chatter
 			this.mnuCommandsFiltersShort.Text = "Shorthand";
 			this.mnuCommandsFiltersShort.Click += new System.EventHandler(this.mnuCommandsFiltersShort_Click);
 			// 
-			// mnuRobots
+			// mnuPlugins
 			// 
-			this.mnuRobots.Enabled = false;
-			this.mnuRobots.Index = 2;
-			this.mnuRobots.Text = "&Plugins";
+			this.mnuPlugins.Enabled = false;
+			this.mnuPlugins.Index = 2;
+			this.mnuPlugins.Text = "&Plugins";
 			// 
 			// mnuWindow
 			// 

@@ -9,7 +9,7 @@ namespace Chatter.Plugins
 {
 	/// <summary>
 	/// Creates, starts and stops every plugin found by PluginLoader and builds their entries in the
-	/// robots menu.
+	/// Plugins menu.
 	/// </summary>
 	class Manager : IDisposable
 	{
@@ -38,7 +38,7 @@ namespace Chatter.Plugins
 					if (plugin.Instance is IPluginMenu || plugin.Instance is IPluginOptions)
 					{
 						MenuItem item = new MenuItem(plugin.ToString());
-						main.mnuRobots.MenuItems.Add(item);
+						main.mnuPlugins.MenuItems.Add(item);
 
 						if (plugin.Instance is IPluginOptions)
 						{
@@ -50,9 +50,9 @@ namespace Chatter.Plugins
 						if (plugin.Instance is IPluginMenu)
 							((IPluginMenu)plugin.Instance).ShowMenu(item);
 
-						// The robots menu stays disabled unless at least one plugin added an
+						// The Plugins menu stays disabled unless at least one plugin added an
 						// entry.
-						main.mnuRobots.Enabled = true;
+						main.mnuPlugins.Enabled = true;
 					}
 				}
 				else

@@ -19,7 +19,7 @@ namespace Chatter.Tests
 
 		private static MenuItem Greeter(Session session)
 		{
-			return session.Get(() => session.Main.mnuRobots.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Greeter"));
+			return session.Get(() => session.Main.mnuPlugins.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Greeter"));
 		}
 
 		[Fact]
@@ -27,7 +27,7 @@ namespace Chatter.Tests
 		{
 			using (Session session = new Session())
 			{
-				Assert.True(session.Get(() => session.Main.mnuRobots.Enabled));
+				Assert.True(session.Get(() => session.Main.mnuPlugins.Enabled));
 				// A plugin's controller reports this program's version.
 				IChatController chat = (IChatController)((IPluginServer)session.Main).GetInterface(typeof(IChatController));
 				Assert.Equal(typeof(ChatterMDI).Assembly.GetName().Version, chat.Version);
