@@ -146,8 +146,7 @@ namespace Chatter
 
 		private void About_Load(object sender, System.EventArgs e)
 		{
-			string versionString = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-			versionLabel.Text = "Version " + versionString;
+			versionLabel.Text = "Version " + Assembly.GetExecutingAssembly().GetName().Version;
 		}
 
 		// Close

@@ -691,8 +691,7 @@ namespace Chatter
 				{
 					foreach (IrcString user in users)
 					{
-						string userAsString = (string)user;
-						entry.Form.UserRemove(userAsString);
+						entry.Form.UserRemove((string)user);
 					}
 				}
 			}
@@ -851,8 +850,7 @@ namespace Chatter
 			string modeString = (string)e.Command;
 			foreach (IrcString parameter in e.GetParameterList())
 			{
-				string parameterAsString = (string)parameter;
-				modeString += " " + parameterAsString;
+				modeString += " " + (string)parameter;
 			}
 			return modeString;
 		}

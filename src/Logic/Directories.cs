@@ -41,8 +41,7 @@ namespace Chatter.Logic
 				// Per-user roaming application data, so settings follow the Windows user account.
 				string app = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 				string vendor = Path.Combine(app, "Example Software");
-				string chatter = Path.Combine(vendor, "Chatter");
-				return chatter;
+				return Path.Combine(vendor, "Chatter");
 			}
 		}
 
