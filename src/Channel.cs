@@ -312,8 +312,8 @@ namespace Chatter
 
 		private void textEntry_KeyPress(object o, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// 13 is Enter. Whitespace-only input is cleared without being sent.
-			if ((e.KeyChar == 13) && (textEntry.Text.Length > 0))
+			// Whitespace-only input is cleared without being sent.
+			if ((e.KeyChar == (char)Keys.Enter) && (textEntry.Text.Length > 0))
 			{
 				string Message = textEntry.Text.Trim();
 
@@ -475,9 +475,9 @@ namespace Chatter
 		{
 			// select the item under the cursor
 			int iIndex = userList.IndexFromPoint(e.X, e.Y);
-			// -1 means no item is under the pointer. The previous selection is then kept, and the
-			// context menu acts on whichever user is selected.
-			if (iIndex != -1)	
+			// With no item under the pointer, the previous selection is kept, and the context menu
+			// acts on whichever user is selected.
+			if (iIndex != ListBox.NoMatches)	
 				userList.SelectedIndex = iIndex;	
 		}
 	}
